@@ -15,16 +15,30 @@ public static class Program {
     public static GameObject Globe;
 
     public static void Main(string[] args) {
-        Build(Array.IndexOf(args, "skip-cutscene") >= 0);
-        EngineHost.Focus(true);
+        Start(Array.IndexOf(args, "skip-cutscene") >= 0);
         string line;
         while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null) {
-            Run(line);
+            try {
+                Run(line);
+            }
+            catch (Exception e) {
+                EngineHost.ReleaseAll();
+                Console.WriteLine("error " + e.Message);
+            }
             Console.WriteLine(Status());
         }
         if (EngineHost.QuitRequested) {
             Console.WriteLine("quit");
         }
+    }
+
+    /// <summary>
+    /// Loads the scene, gives the window focus and runs the first frame.
+    /// </summary>
+    public static void Start(bool skipCutscene) {
+        Build(skipCutscene);
+        EngineHost.Focus(true);
+        Frames(1);
     }
 
     /// <summary>
@@ -68,7 +82,7 @@ public static class Program {
             $"controls {Controls.activeInHierarchy} player {Player.transform.position} globe {Globe.transform.position} {Globe.transform.rotation}";
     }
 
-    public static void Build(bool skipCutscene) {
+    private static void Build(bool skipCutscene) {
         EngineHost.Clear();
         var main = Make("SystemMain", null).AddComponent<SystemMain>();
         var templates = Make("Templates", null);
