@@ -131,6 +131,7 @@ public class SystemGame : Singleton<SystemGame>
 		// Every shake flings existing apples and may add one; the 0.25s delays let the shake
 		// visibly start before objects move.
 		Invoke("SpawnApple", 0.25f);
+		StartCoroutine(SequenceShake());
 
 		if(m_puzzleState == ePuzzleState.LookedAtStump)
 		{
