@@ -138,8 +138,8 @@ public static class Program {
         Set(Game, "m_guiFadeToBlack", Fade);
         var title = Make("Title", null);
         Set(Game, "m_guiTitle", title);
-        Set(Game, "m_guiTitleText", Make("TitleText", title));
-        Set(Game, "m_guiLannevexText", Make("LogoText", title));
+        Set(Game, "m_guiTitleText", Make("TitleText", title).AddComponent<Text>().gameObject);
+        Set(Game, "m_guiLannevexText", Make("LogoText", title).AddComponent<Text>().gameObject);
         var story = Make("Story", null);
         Set(story.AddComponent<Story>(), "m_text", story.AddComponent<Text>());
         Set(Game, "m_story", story.GetComponent<Story>());
@@ -148,7 +148,7 @@ public static class Program {
         Controls.AddComponent<Text>().text = "Tilt: arrows, WASD or drag. Shake: Space or right click. Hint: H or F1. Controls: Return or Escape.";
         Controls.SetActive(false);
         Set(Game, "m_guiControls", Controls.transform);
-        Set(Game, "m_UISnowParticles", Make("UISnow", null));
+        Set(Game, "m_UISnowParticles", Make("UISnow", null).AddComponent<ParticleSystem>().gameObject);
         foreach (var sound in new[] { "FireAmbience", "WindAmbience", "Music" }) {
             Set(Game, "m_" + char.ToLower(sound[0]) + sound.Substring(1), Cue(sound, true));
         }
