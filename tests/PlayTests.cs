@@ -49,6 +49,9 @@ public class PlayTests {
         Program.Run("wait 50");
         Program.Run("mouse 300 300");
         Program.Run("Mouse0");
+        Program.Run("mouse 325 300");
+        Program.Run("Mouse0 50");
+        AssertNear(Quaternion.AngleAxis(7.5f, Vector3.back) * Vector3.up, Program.Globe.transform.up);
         Program.Run("mouse 400 300");
         Program.Run("Mouse0 50");
         AssertNear(fullTilt, Program.Globe.transform.up);
