@@ -50,10 +50,6 @@ static class Game {
         return Printed("sound").Where(name => name == name.ToUpperInvariant()).ToArray();
     }
 
-    public static GameObject Find(string name) {
-        return GameObject.Find(name);
-    }
-
     /// <summary>Stump, shake, stick, fire, stump: the badger appears.</summary>
     public static void ToBadger() {
         Start(true);

@@ -66,12 +66,12 @@ public class PlayTests {
     [Fact]
     public void ShakingMovesTheGlobeStirsTheSnowSwingsTheLanternAndAddsApplesUpToSix() {
         Game.Start(true);
-        Transform apples = Game.Find("Apples").transform;
+        Transform apples = GameObject.Find("Apples").transform;
         Program.Run("Space");
         var snow = new ParticleSystem.Particle[100];
-        Game.Find("Snow").GetComponent<ParticleSystem>().GetParticles(snow);
+        GameObject.Find("Snow").GetComponent<ParticleSystem>().GetParticles(snow);
         Assert.All(snow, particle => Assert.Equal(15, particle.velocity.magnitude, 3));
-        Rigidbody lantern = Game.Find("Lantern").GetComponent<Rigidbody>();
+        Rigidbody lantern = GameObject.Find("Lantern").GetComponent<Rigidbody>();
         AssertNear(lantern.transform.forward * 100, lantern.angularVelocity);
         Program.Run("wait 10");
         Vector3 globe = Program.Globe.transform.position;
@@ -103,7 +103,7 @@ public class PlayTests {
         Rigidbody body = player.GetComponent<Rigidbody>();
         Program.Run("RightArrow 25");
         Assert.True(player.position.x > 1);
-        Assert.Equal(10, (player.position - player.up - Game.Find("Ground").transform.position).magnitude, 3);
+        Assert.Equal(10, (player.position - player.up - GameObject.Find("Ground").transform.position).magnitude, 3);
         Assert.Equal(RigidbodyConstraints.FreezeRotation, body.constraints);
         Assert.Contains("Footstep", Game.Printed("sound"));
         Program.Run("wait 2");
@@ -114,7 +114,7 @@ public class PlayTests {
     public void FireSoundFollowsThePlayersDistanceToTheFire() {
         Game.Intro();
         AudioSource fire = Singleton<SystemAudio>.Get.GetComponentsInChildren<AudioSource>().Single(source => source.clip?.name == "FireAmbience");
-        Vector3 at = Game.Find("Fire").transform.position;
+        Vector3 at = GameObject.Find("Fire").transform.position;
         foreach (var (distance, volume) in new[] { (1f, 0.25f), (7f, 0.125f), (13f, 0f) }) {
             Program.Player.transform.position = at + Vector3.right * distance;
             Program.Run("wait 1");

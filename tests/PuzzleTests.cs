@@ -18,15 +18,15 @@ public class PuzzleTests {
         Game.Do("enter Stump Player");
         Assert.Equal(SystemGame.ePuzzleState.LookedAtStump, Program.Game.m_puzzleState);
         Game.Do("Space");
-        Assert.False(Game.Find("StickInTree").GetComponent<Rigidbody>().isKinematic);
+        Assert.False(GameObject.Find("StickInTree").GetComponent<Rigidbody>().isKinematic);
         Game.Do("enter StickZone Player");
-        Assert.Null(Game.Find("StickInTree"));
-        Assert.NotNull(Game.Find("Stick"));
+        Assert.Null(GameObject.Find("StickInTree"));
+        Assert.NotNull(GameObject.Find("Stick"));
         Game.Do("enter Fire Player");
-        Assert.NotNull(Game.Find("Flame"));
+        Assert.NotNull(GameObject.Find("Flame"));
         Game.Do("enter Stump Player");
-        Assert.NotNull(Game.Find("Badger"));
-        Assert.NotNull(Game.Find("StickInTree"));
+        Assert.NotNull(GameObject.Find("Badger"));
+        Assert.NotNull(GameObject.Find("StickInTree"));
         Game.Do("Space", "enter FeedZone Badger", "Space", "enter FeedZone Badger", "Space", "enter FeedZone Badger");
         Assert.Equal(SystemGame.ePuzzleState.KeyOnRoof, Program.Game.m_puzzleState);
         Game.Do("Space");
@@ -34,7 +34,7 @@ public class PuzzleTests {
         Game.Do("enter KeyZone Player", "enter Door Player");
         Assert.Equal(SystemGame.ePuzzleState.GameComplete, Program.Game.m_puzzleState);
         Assert.Equal(new[] { "STUMP1", "SHAKE1", "BRANCH", "BRANCHLIT", "BADGER1", "BADGER2", "SHAKE2", "BADGERAPPLE1", "BADGERAPPLE2", "BADGERAPPLE4", "KEYROOF", "OUTRO1", "OUTRO2", "OUTRO3" }, Game.Voice());
-        Assert.Equal(1, Game.Find("HouseGlass").GetComponent<Renderer>().material.color.b * 2, 3);
+        Assert.Equal(1, GameObject.Find("HouseGlass").GetComponent<Renderer>().material.color.b * 2, 3);
         Assert.True(EngineHost.QuitRequested);
     }
 
@@ -42,7 +42,7 @@ public class PuzzleTests {
     public void EatingAnAppleDestroysItAndOnlyTheFirstIsRemarkedOn() {
         Game.Start(true);
         Game.Do("Space");
-        GameObject apple = Game.Find("Apple(Clone)");
+        GameObject apple = GameObject.Find("Apple(Clone)");
         Game.Do("enter EatZone Player");
         Assert.True(apple == null);
         Game.Do("Space", "enter EatZone Player");
@@ -55,7 +55,7 @@ public class PuzzleTests {
         Game.Start(true);
         Game.Do("Tab K");
         Assert.Equal(SystemGame.ePuzzleState.KeyOnRoof, Program.Game.m_puzzleState);
-        Assert.NotNull(Game.Find("Key"));
+        Assert.NotNull(GameObject.Find("Key"));
         Assert.Equal(new[] { "BADGERAPPLE4", "KEYROOF" }, Game.Voice());
     }
 

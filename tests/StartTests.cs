@@ -29,7 +29,7 @@ public class StartTests {
     [Fact]
     public void SystemMainClonesItsSystemsOnceAndASecondRemovesItself() {
         Game.Start(true);
-        Transform main = Game.Find("SystemMain").transform;
+        Transform main = GameObject.Find("SystemMain").transform;
         Assert.Equal(1, main.childCount);
         Assert.Equal("SystemAudio", main.GetChild(0).name);
         Assert.Same(Singleton<SystemAudio>.Get, main.GetChild(0).GetComponent<SystemAudio>());
@@ -43,7 +43,7 @@ public class StartTests {
     public void SkippingTheCutsceneStartsPlayAtOnce() {
         Game.Start(true);
         Assert.True(SystemGame.GetMoveEnabled());
-        Assert.Null(Game.Find("Title"));
+        Assert.Null(GameObject.Find("Title"));
         Assert.Empty(Game.Voice());
     }
 }
