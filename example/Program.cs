@@ -82,7 +82,7 @@ public static class Program {
             $"controls {Controls.activeInHierarchy} player {Player.transform.position} globe {Globe.transform.position} {Globe.transform.rotation}";
     }
 
-    private static void Build(bool skipCutscene) {
+    public static void Build(bool skipCutscene) {
         EngineHost.Clear();
         var main = Make("SystemMain", null).AddComponent<SystemMain>();
         var templates = Make("Templates", null);

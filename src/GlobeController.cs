@@ -27,10 +27,10 @@ public class GlobeController : MonoBehaviour {
     private float m_shakeTimer = 0.0f;
     private Vector3 m_dragStartPosition;
     /// <summary>
-    /// Starts true, so a mouse button already held at load is read as a drag from the zero start
-    /// position until it is released.
+    /// Starts false, so a drag begins only where the left button goes down, never from the zero
+    /// start position.
     /// </summary>
-    private bool m_dragging = true;
+    private bool m_dragging = false;
     private Vector3 m_position;
     private Quaternion m_rotation;
 

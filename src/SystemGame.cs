@@ -140,7 +140,7 @@ public class SystemGame : Singleton<SystemGame>
 			m_puzzleState = ePuzzleState.KnockedDownStick;
 			Invoke("SpawnStick", 0.25f);
 		}
-		else if(m_puzzleState == ePuzzleState.KnockedDownStick || m_puzzleState > ePuzzleState.BadgerAppeared)
+		else if(m_puzzleState == ePuzzleState.KnockedDownStick || m_puzzleState >= ePuzzleState.BadgerAppeared)
 		{
 			// After the badger appears the stick is reactivated on the ground, so later shakes
 			// bump it again.

@@ -61,6 +61,10 @@ public class PlayTests {
         Program.Run("enter Door Player");
         Program.Run("RightArrow 25");
         AssertNear(Vector3.up, Program.Globe.transform.up);
+        Program.Build(true);
+        Program.Run("mouse 300 300");
+        Program.Run("Mouse0 50");
+        AssertNear(Vector3.up, Program.Globe.transform.up);
     }
 
     [Fact]

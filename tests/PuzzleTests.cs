@@ -26,8 +26,11 @@ public class PuzzleTests {
         Assert.NotNull(GameObject.Find("Flame"));
         Game.Do("enter Stump Player");
         Assert.NotNull(GameObject.Find("Badger"));
-        Assert.NotNull(GameObject.Find("StickInTree"));
-        Game.Do("Space", "enter FeedZone Badger", "Space", "enter FeedZone Badger", "Space", "enter FeedZone Badger");
+        Rigidbody stick = GameObject.Find("StickInTree").GetComponent<Rigidbody>();
+        Vector3 before = stick.velocity;
+        Game.Do("Space");
+        Assert.NotEqual(before, stick.velocity);
+        Game.Do("enter FeedZone Badger", "Space", "enter FeedZone Badger", "Space", "enter FeedZone Badger");
         Assert.Equal(SystemGame.ePuzzleState.KeyOnRoof, Program.Game.m_puzzleState);
         Game.Do("Space");
         Assert.Equal(SystemGame.ePuzzleState.KeyOnFloor, Program.Game.m_puzzleState);
