@@ -977,7 +977,7 @@ public class SystemGame : Singleton<SystemGame>
 			}
 			// Not finished while the window lacks focus, so dialog does not run ahead when the
 			// game is in the background.
-			if(m_dialogAudioSource != null && m_dialogAudioSource.isPlaying == false && m_hasFocus)
+			if(m_dialogAudioSource == null || (m_dialogAudioSource.isPlaying == false && m_hasFocus))
 			{
 				finished = true;
 			}

@@ -24,6 +24,12 @@ public class StartTests {
         Program.Run("Escape");
         Program.Run("wait 2");
         Assert.True(Program.Fade.color.a < 1);
+        Program.Run("wait 150");
+        Program.Run("Space");
+        Game.Until(() => Game.Voice().Contains("INTRO2"), 200);
+        Program.Run("Escape");
+        Game.Until(SystemGame.GetMoveEnabled, 1000);
+        Assert.Equal(new[] { "INTRO1", "INTRO2", "INTRO3" }, Game.Voice());
     }
 
     [Fact]
