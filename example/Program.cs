@@ -94,7 +94,9 @@ public static class Program {
         Zone("EatZone", apple, "MsgPlayerApple", Vector3.zero);
         Set(Zone("FeedZone", apple, "MsgBadgerApple", Vector3.zero), "m_triggerOnObjectName", "Badger");
         var appleEatEffect = Make("AppleEatEffect", templates);
-        appleEatEffect.AddComponent<ParticleSystem>();
+        var appleEatParticles = appleEatEffect.AddComponent<ParticleSystem>();
+        appleEatParticles.stopAction = ParticleSystemStopAction.Destroy;
+        appleEatParticles.duration = 1;
 
         var camera = Make("MainCamera", null);
         camera.AddComponent<Camera>();

@@ -51,6 +51,8 @@ public class PuzzleTests {
         Game.Do("Space", "enter EatZone Player");
         Assert.Single(Game.Voice(), "APPLE1");
         Assert.Equal(2, Game.Printed("sound").Count(name => name == "SoundEatApple"));
+        Program.Run("wait 100");
+        Assert.Equal(0, GameObject.Find("Apples").transform.childCount);
     }
 
     [Fact]

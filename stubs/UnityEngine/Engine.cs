@@ -112,11 +112,16 @@ namespace UnityEngine {
         }
     }
 
-    /// <summary>maxParticles particles are live.</summary>
+    public enum ParticleSystemStopAction { None, Destroy }
+
+    /// <summary>maxParticles particles are live; with stopAction Destroy, the object goes once it has played for duration seconds.</summary>
     public class ParticleSystem : Component {
         private Particle[] m_particles = new Particle[0];
+        private float m_played;
 
         public int maxParticles { get; set; } = 1000;
+        public float duration { get; set; } = 5;
+        public ParticleSystemStopAction stopAction { get; set; }
 
         public struct Particle {
             public Vector3 velocity;
@@ -131,6 +136,13 @@ namespace UnityEngine {
 
         public void SetParticles(Particle[] particles, int size) {
             Array.Copy(particles, m_particles, Math.Min(size, m_particles.Length));
+        }
+
+        private void Update() {
+            m_played += Time.deltaTime;
+            if (stopAction == ParticleSystemStopAction.Destroy && m_played >= duration) {
+                Destroy(gameObject);
+            }
         }
     }
 
